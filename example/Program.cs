@@ -37,10 +37,18 @@ namespace Example
             }
         }
 
-        /// <summary>Runs the node's output AST, as Dynamo's engine does when the graph runs.</summary>
+        /// <summary>
+        /// Runs the node's output AST, as Dynamo's engine does when the graph runs, and gives what
+        /// it assigns to the node's output; an output left unassigned reaches no downstream node.
+        /// </summary>
         public static object Run(NodeModel node)
         {
-            return node.BuildOutputAst(new List<AssociativeNode>()).Last().Evaluate();
+            string output = node.GetAstIdentifierForOutputIndex(0).Name;
+            var assignment = node.BuildOutputAst(new List<AssociativeNode>()).OfType<AssignmentNode>()
+                .SingleOrDefault(a => a.Left.Name == output);
+            if (assignment == null)
+                throw new InvalidOperationException($"The output {output} is never assigned");
+            return assignment.Evaluate();
         }
 
         /// <summary>

@@ -87,14 +87,14 @@ namespace QuasarIINodeModels
         {
             if (SelectedIndex == -1)
             {
-                return new[] { AstFactory.BuildNullNode() };
+                return new[] { AstFactory.BuildAssignment(GetAstIdentifierForOutputIndex(0), AstFactory.BuildNullNode()) };
             }
             string assDotNetClassOrAstNode = Items[SelectedIndex].Name;
             // Compares against the literal text of NoLink; both must change together or the
             // placeholder's null Item would be cast to ElementId.
             if (assDotNetClassOrAstNode == "Loaded Link not found!")
             {
-                return new[] { AstFactory.BuildNullNode() };
+                return new[] { AstFactory.BuildAssignment(GetAstIdentifierForOutputIndex(0), AstFactory.BuildNullNode()) };
             }
             else
             {

@@ -79,7 +79,7 @@ namespace QuasarIINodeModels
             // on as a name to look up.
             if (this.SelectedIndex == -1)
             {
-                return new []{ ProtoCore.AST.AssociativeAST.AstFactory.BuildNullNode()};
+                return new []{ ProtoCore.AST.AssociativeAST.AstFactory.BuildAssignment(GetAstIdentifierForOutputIndex(0), ProtoCore.AST.AssociativeAST.AstFactory.BuildNullNode())};
             }
 
             // The generated call carries only the workset's display name, so the output is looked

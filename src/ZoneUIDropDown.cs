@@ -66,14 +66,14 @@ namespace QuasarIINodeModels
         {
             if (SelectedIndex == -1)
             {
-                return new[] { AstFactory.BuildNullNode() };
+                return new[] { AstFactory.BuildAssignment(GetAstIdentifierForOutputIndex(0), AstFactory.BuildNullNode()) };
             }
             string assDotNetClassOrAstNode = Items[SelectedIndex].Name;
             // Must match the text of NoZone exactly; otherwise the placeholder's null Item reaches
             // the ElementId cast.
             if (assDotNetClassOrAstNode == "Zone not found!")
             {
-                return new[] { AstFactory.BuildNullNode() };
+                return new[] { AstFactory.BuildAssignment(GetAstIdentifierForOutputIndex(0), AstFactory.BuildNullNode()) };
             }
             else
             {

@@ -110,12 +110,13 @@ namespace Tests
         }
 
         [Fact]
-        public void Worksets_ListsUserWorksetsByName_AndOutputsTheChosenWorkset()
+        public void Worksets_ListsUserWorksetsByName_OutputNullUntilOneIsChosen_AndThenTheChosenWorkset()
         {
             var walls = new Workset("Walls", WorksetKind.UserWorkset);
             Open(walls, new Workset("Core", WorksetKind.UserWorkset));
 
             var node = new WorksetKindUIDropDown();
+            Assert.Null(Program.Run(node));
             node.SelectedIndex = 1;
 
             Assert.Equal(new[] { "Core", "Walls" }, Names(node));
