@@ -89,10 +89,10 @@ namespace QuasarIINodeModels
             {
                 return new[] { AstFactory.BuildAssignment(GetAstIdentifierForOutputIndex(0), AstFactory.BuildNullNode()) };
             }
-            string assDotNetClassOrAstNode = Items[SelectedIndex].Name;
+            string selectedName = Items[SelectedIndex].Name;
             // Compares against the literal text of NoLink; both must change together or the
             // placeholder's null Item would be cast to ElementId.
-            if (assDotNetClassOrAstNode == "Loaded Link not found!")
+            if (selectedName == "Loaded Link not found!")
             {
                 return new[] { AstFactory.BuildAssignment(GetAstIdentifierForOutputIndex(0), AstFactory.BuildNullNode()) };
             }

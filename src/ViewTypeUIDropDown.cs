@@ -35,10 +35,10 @@ namespace QuasarIINodeModels
             Items.Clear();
             var doc = RevitServices.Persistence.DocumentManager.Instance.CurrentDBDocument;
 
-            foreach (var varia in Enum.GetValues(typeof(ViewType)))
+            foreach (var viewType in Enum.GetValues(typeof(ViewType)))
             {
                 // The enum value is stored as Item, but the output uses only the display name.
-                Items.Add(new DynamoDropDownItem(varia.ToString(), varia));
+                Items.Add(new DynamoDropDownItem(viewType.ToString(), viewType));
             }
             Items = Items.OrderBy(x => x.Name).ToObservableCollection();
 

@@ -68,10 +68,10 @@ namespace QuasarIINodeModels
             {
                 return new[] { AstFactory.BuildAssignment(GetAstIdentifierForOutputIndex(0), AstFactory.BuildNullNode()) };
             }
-            string assDotNetClassOrAstNode = Items[SelectedIndex].Name;
+            string selectedName = Items[SelectedIndex].Name;
             // Must match the text of NoZone exactly; otherwise the placeholder's null Item reaches
             // the ElementId cast.
-            if (assDotNetClassOrAstNode == "Zone not found!")
+            if (selectedName == "Zone not found!")
             {
                 return new[] { AstFactory.BuildAssignment(GetAstIdentifierForOutputIndex(0), AstFactory.BuildNullNode()) };
             }
