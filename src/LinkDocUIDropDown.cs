@@ -90,9 +90,8 @@ namespace QuasarIINodeModels
                 return new[] { AstFactory.BuildAssignment(GetAstIdentifierForOutputIndex(0), AstFactory.BuildNullNode()) };
             }
             string selectedName = Items[SelectedIndex].Name;
-            // Compares against the literal text of NoLink; both must change together or the
-            // placeholder's null Item would be cast to ElementId.
-            if (selectedName == "Loaded Link not found!")
+            // The placeholder's null Item must not reach the ElementId cast below.
+            if (selectedName == NoLink)
             {
                 return new[] { AstFactory.BuildAssignment(GetAstIdentifierForOutputIndex(0), AstFactory.BuildNullNode()) };
             }

@@ -69,9 +69,8 @@ namespace QuasarIINodeModels
                 return new[] { AstFactory.BuildAssignment(GetAstIdentifierForOutputIndex(0), AstFactory.BuildNullNode()) };
             }
             string selectedName = Items[SelectedIndex].Name;
-            // Must match the text of NoZone exactly; otherwise the placeholder's null Item reaches
-            // the ElementId cast.
-            if (selectedName == "Zone not found!")
+            // The placeholder's null Item must not reach the ElementId cast below.
+            if (selectedName == NoZone)
             {
                 return new[] { AstFactory.BuildAssignment(GetAstIdentifierForOutputIndex(0), AstFactory.BuildNullNode()) };
             }
