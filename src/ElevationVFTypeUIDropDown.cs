@@ -50,8 +50,7 @@ namespace QuasarIINodeModels
             }
             foreach (var vType in viewFamilyTypes)
             {
-                string name = vType.Name;
-                Items.Add(new DynamoDropDownItem(name, vType));
+                Items.Add(new DynamoDropDownItem(vType.Name, vType));
             }
             // Sorting happens after all items are added, so indices in Items follow name order,
             // not collector order.

@@ -60,8 +60,7 @@ namespace QuasarIINodeModels
 
             foreach (Workset ws in worksets)
             {
-                string name = ws.Name;
-                this.Items.Add(new DynamoDropDownItem(name, ws));
+                this.Items.Add(new DynamoDropDownItem(ws.Name, ws));
             }
             
             // Sorting replaces the collection after it is filled, so any index set before this
@@ -229,8 +228,7 @@ namespace QuasarIINodeModels
 
             foreach (ViewFamilyType type in types)
             {
-                string name = type.Name;
-                this.Items.Add(new DynamoDropDownItem(name, type));
+                this.Items.Add(new DynamoDropDownItem(type.Name, type));
             }
 
             this.Items = this.Items.OrderBy(x => x.Name).ToObservableCollection();
@@ -301,8 +299,7 @@ namespace QuasarIINodeModels
 
             foreach (ViewFamilyType type in types)
             {
-                string name = type.Name;
-                this.Items.Add(new DynamoDropDownItem(name, type));
+                this.Items.Add(new DynamoDropDownItem(type.Name, type));
             }
 
             this.Items = this.Items.OrderBy(x => x.Name).ToObservableCollection();
@@ -373,8 +370,7 @@ namespace QuasarIINodeModels
 
             foreach (ViewFamilyType type in types)
             {
-                string name = type.Name;
-                this.Items.Add(new DynamoDropDownItem(name, type));
+                this.Items.Add(new DynamoDropDownItem(type.Name, type));
             }
 
             this.Items = this.Items.OrderBy(x => x.Name).ToObservableCollection();

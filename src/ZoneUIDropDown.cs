@@ -51,10 +51,9 @@ namespace QuasarIINodeModels
             }
             foreach (var zone in zones)
             {
-                string zoneName = zone.Name;
                 // Zones with equal names each get their own entry; they differ only in the stored
                 // id.
-                Items.Add(new DynamoDropDownItem(zoneName, zone.Id));
+                Items.Add(new DynamoDropDownItem(zone.Name, zone.Id));
             }
             // Ordering by name runs after filling, so SelectedIndex refers to the sorted list.
             Items = Items.OrderBy(x => x.Name).ToObservableCollection();
